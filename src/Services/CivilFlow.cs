@@ -185,21 +185,21 @@ internal static class CivilFlow
             for (int i = 0; i < verts.Count; i++)
             {
                 Point3d loc = verts[i].Location;
-                // A vertex whose side cannot be computed defaults to the left (-1) and is logged
-                // rather than failing the whole mapper.
-                int side = -1;
+                // A vertex whose side cannot be computed defaults to the left (SampleSide.Left) and
+                // is logged rather than failing the whole mapper.
+                int side = SampleSide.Left;
                 try
                 {
                     double s = 0, off = 0;
                     bool fwd = false;
                     align.StationOffsetAcceptOutOfRange(loc.X, loc.Y, ref s, ref off, ref fwd);
                     // Sign of the offset gives the side: below -1e-6 is left, above 1e-6 is right,
-                    // anything between counts as on the alignment (0).
-                    side = off < -SideTolerance ? -1 : off > SideTolerance ? +1 : 0;
+                    // anything between counts as on the alignment (SampleSide.Center).
+                    side = off < -SideTolerance ? SampleSide.Left : off > SideTolerance ? SampleSide.Right : SampleSide.Center;
                 }
                 catch (Exception ex)
                 {
-                    side = -1;
+                    side = SampleSide.Left;
                     Log.Write("Sample-line vertex side could not be computed", ex);
                 }
 
