@@ -27,7 +27,7 @@ namespace Sect_Prof_On_Plan.Tests
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\MiteRio\View2Plan", false);
             Doc = Application.DocumentManager.Open(db);
-            Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+            Answer(answers);
             Console.SetOut(_written);
         }
 
@@ -38,6 +38,23 @@ namespace Sect_Prof_On_Plan.Tests
         public Document Doc { get; }
 
         public string Output => _written.ToString();
+
+        /// <summary>What the next prompts read, one answer a line.</summary>
+        public void Answer(params string[] answers)
+        {
+            Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+        }
+
+        public LayerTableRecord Layer(string name)
+        {
+            using (Transaction tr = Doc.Database.TransactionManager.StartTransaction())
+            {
+                var layers = (LayerTable)tr.GetObject(Doc.Database.LayerTableId, OpenMode.ForRead);
+                var layer = (LayerTableRecord)tr.GetObject(layers[name], OpenMode.ForRead);
+                tr.Commit();
+                return layer;
+            }
+        }
 
         public T[] All<T>() where T : Entity
         {
