@@ -2,7 +2,6 @@
 // constructors a host needs to draw alignments, sample lines and views. Alignments are chains of
 // straight tangents; views draw their grid at one drawing unit per unit.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -28,10 +27,9 @@ namespace Autodesk.Civil.ApplicationServices
 namespace Autodesk.Civil.DatabaseServices
 {
     /// <summary>The drawing's COGO points, numbered from 1.</summary>
-    public sealed class CogoPointCollection : IEnumerable<ObjectId>
+    public sealed class CogoPointCollection
     {
         private readonly Database _db;
-        private readonly List<ObjectId> _ids = new List<ObjectId>();
         private uint _next = 1;
 
         internal CogoPointCollection(Database db)
@@ -45,15 +43,8 @@ namespace Autodesk.Civil.DatabaseServices
             var point = new CogoPoint(_next++, location, description);
             ObjectId id = _db.ModelSpace.Append(point);
             point.SetDatabaseDefaults(_db);
-            _ids.Add(id);
-            Action unlink = point.Unlink;
-            point.Unlink = () => { unlink(); _ids.Remove(id); };
             return id;
         }
-
-        public IEnumerator<ObjectId> GetEnumerator() => _ids.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public sealed class CogoPoint : Entity
@@ -182,7 +173,7 @@ namespace Autodesk.Civil.DatabaseServices
         public SampleLineVertexCollection Vertices { get; }
     }
 
-    public sealed class SampleLineVertexCollection : IEnumerable<SampleLineVertex>
+    public sealed class SampleLineVertexCollection
     {
         private readonly List<SampleLineVertex> _vertices = new List<SampleLineVertex>();
 
@@ -197,10 +188,6 @@ namespace Autodesk.Civil.DatabaseServices
         public int Count => _vertices.Count;
 
         public SampleLineVertex this[int index] => _vertices[index];
-
-        public IEnumerator<SampleLineVertex> GetEnumerator() => _vertices.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public sealed class SampleLineVertex

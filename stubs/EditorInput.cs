@@ -185,18 +185,15 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public sealed class Keyword
     {
-        internal Keyword(string globalName, string localName, string displayName)
+        internal Keyword(string globalName, string localName)
         {
             GlobalName = globalName;
             LocalName = localName;
-            DisplayName = displayName;
         }
 
         public string GlobalName { get; }
 
         public string LocalName { get; }
-
-        public string DisplayName { get; }
     }
 
     public sealed class KeywordCollection
@@ -205,7 +202,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public void Add(string globalName, string localName, string displayName)
         {
-            _keywords.Add(new Keyword(globalName, localName, displayName));
+            _keywords.Add(new Keyword(globalName, localName));
         }
 
         /// <summary>The keyword typed by its global or local name, any case; null if none.</summary>

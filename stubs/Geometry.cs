@@ -67,13 +67,9 @@ namespace Autodesk.AutoCAD.Geometry
     {
         private readonly double[] _cells;
 
-        public Matrix3d(double[] cells)
+        private Matrix3d(double[] cells)
         {
-            if (cells == null || cells.Length != 16)
-            {
-                throw new ArgumentException("A matrix takes 16 values.", nameof(cells));
-            }
-            _cells = (double[])cells.Clone();
+            _cells = cells;
         }
 
         public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });

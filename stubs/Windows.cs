@@ -15,11 +15,8 @@ namespace Autodesk.AutoCAD.Windows
 
         public Size MinimumSize { get; set; }
 
-        public bool IsDisposed { get; private set; }
-
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 
@@ -36,17 +33,9 @@ namespace Autodesk.AutoCAD.Windows
     {
         public PaletteSet(string name, Guid id)
         {
-            Name = name;
-            Id = id;
         }
 
-        public string Name { get; }
-
-        public Guid Id { get; }
-
         public PaletteSetStyles Style { get; set; }
-
-        public int Count { get; private set; }
 
         public void AddVisual(string name, System.Windows.UIElement visual)
         {
@@ -54,7 +43,6 @@ namespace Autodesk.AutoCAD.Windows
             {
                 throw new ArgumentNullException(nameof(visual));
             }
-            Count++;
         }
     }
 
