@@ -76,6 +76,11 @@ namespace Sect_Prof_On_Plan.Tests
             Assert.False(mapper.IsValid);
             Assert.Equal(GeometryIssue.CodeDegenerateSampleLine, Assert.Single(mapper.Issues).Code);
             Maps(mapper, 3, 3, 0, true);
+
+            var crossing = new SampleLineMapper(new List<(Point2, int)> { (new Point2(0, 10), SampleSide.Left), (new Point2(0, -10), SampleSide.Right) },
+                new Point2(double.NaN, 0));
+            Assert.False(crossing.IsValid);
+            Assert.Equal(GeometryIssue.CodeInvalidInput, Assert.Single(crossing.Issues).Code);
         }
 
         [Fact]

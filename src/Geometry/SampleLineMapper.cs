@@ -77,7 +77,7 @@ namespace Sect_Prof_On_Plan.Geometry
 
             if (!crossing.IsFinite)
             {
-                AddIssue(GeometryIssue.CodeDegenerateSampleLine, "alignment crossing point is not a finite coordinate.");
+                AddIssue(GeometryIssue.CodeInvalidInput, "alignment crossing point is not a finite coordinate.");
                 // Without a finite crossing nothing can be measured, so IsValid stays false.
                 return;
             }
