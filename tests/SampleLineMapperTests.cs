@@ -77,8 +77,7 @@ namespace Sect_Prof_On_Plan.Tests
             Assert.Equal(GeometryIssue.CodeDegenerateSampleLine, Assert.Single(mapper.Issues).Code);
             Maps(mapper, 3, 3, 0, true);
 
-            var crossing = new SampleLineMapper(new List<(Point2, int)> { (new Point2(0, 10), SampleSide.Left), (new Point2(0, -10), SampleSide.Right) },
-                new Point2(double.NaN, 0));
+            SampleLineMapper crossing = Mapper(double.NaN, (0, 10, SampleSide.Left), (0, -10, SampleSide.Right));
             Assert.False(crossing.IsValid);
             Assert.Equal(GeometryIssue.CodeInvalidInput, Assert.Single(crossing.Issues).Code);
         }
