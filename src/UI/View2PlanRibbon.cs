@@ -229,7 +229,7 @@ namespace Sect_Prof_On_Plan.UI
             if (ribbonChanged) _addinsAttempts = 0;
 
             // No Add-ins tab (yet): retry on the next idle, up to five times, before the own tab is built.
-            if (_addinsAttempts < 5)
+            if (_addinsAttempts < Core.RibbonPlacement.MaxAddinsAttempts)
             {
                 _addinsAttempts++;
                 ScheduleIdleRebuild("addins-retry-" + _addinsAttempts);
@@ -241,7 +241,7 @@ namespace Sect_Prof_On_Plan.UI
             // Any earlier fallback tab is removed first, so at most one tab with this id ever
             // exists on the ribbon.
             RemoveFallbackTabs(ribbon);
-            var tab = new RibbonTab { Title = FallbackTabTitle, Id = "GALTERIO_VIEW2PLAN_TAB" };
+            var tab = new RibbonTab { Title = FallbackTabTitle, Id = Core.RibbonPlacement.FallbackTabId };
             tab.Panels.Add(fallbackPanel);
             // Adding the tab raises OnTabsChanged, which schedules one more pass; that pass finds
             // the panel in its holder and returns without changing anything.
@@ -348,7 +348,7 @@ namespace Sect_Prof_On_Plan.UI
                 if (tab == null) continue;
                 // Our own fallback tab is skipped so a high rank can never send the panel back
                 // onto it.
-                if (string.Equals(tab.Id, "GALTERIO_VIEW2PLAN_TAB", StringComparison.OrdinalIgnoreCase)) continue;
+                if (string.Equals(tab.Id, Core.RibbonPlacement.FallbackTabId, StringComparison.OrdinalIgnoreCase)) continue;
 
                 int rank = Core.RibbonPlacement.AddinsTabRank(tab.Id, tab.Title, tab.Name);
                 // A rank of zero or less means the tab does not count as an Add-ins tab at all.
@@ -379,7 +379,7 @@ namespace Sect_Prof_On_Plan.UI
             // Panels are recognised by their source id, not by reference, so a panel built by an
             // earlier pass is still found.
             var source = panel?.Source;
-            return source != null && string.Equals(source.Id, "GALTERIO_VIEW2PLAN_PANEL", StringComparison.Ordinal);
+            return source != null && string.Equals(source.Id, Core.RibbonPlacement.PanelId, StringComparison.Ordinal);
         }
 
         /// <summary>Removes every panel carrying our source from every tab except
@@ -402,7 +402,7 @@ namespace Sect_Prof_On_Plan.UI
         {
             var doomed = new System.Collections.Generic.List<RibbonTab>();
             foreach (RibbonTab tab in ribbon.Tabs)
-                if (tab != null && string.Equals(tab.Id, "GALTERIO_VIEW2PLAN_TAB", StringComparison.Ordinal)) doomed.Add(tab);
+                if (tab != null && string.Equals(tab.Id, Core.RibbonPlacement.FallbackTabId, StringComparison.Ordinal)) doomed.Add(tab);
             foreach (var tab in doomed) ribbon.Tabs.Remove(tab);
         }
 
@@ -421,9 +421,7 @@ namespace Sect_Prof_On_Plan.UI
                     if (list.Length > 0) list.Append("; ");
                     list.Append("Id='").Append(tab.Id).Append("' Title='").Append(tab.Title).Append('\'');
                 }
-                // The number 5 in this message is hard-coded text; it has to be kept in step with
-                // the retry limit in Place by hand.
-                Core.Log.Write("Ribbon: no Add-ins tab found after " + "5" + " attempts - panel placed on the own 'View2Plan' tab. Tabs present: " + list);
+                Core.Log.Write("Ribbon: no Add-ins tab found after " + Core.RibbonPlacement.MaxAddinsAttempts + " attempts - panel placed on the own 'View2Plan' tab. Tabs present: " + list);
             }
             catch (Exception ex) { Core.Log.Write("Ribbon: no Add-ins tab found - panel placed on the own 'View2Plan' tab (tab list unreadable)", ex); }
         }
@@ -432,13 +430,13 @@ namespace Sect_Prof_On_Plan.UI
 
         private static RibbonPanel BuildPanel()
         {
-            var source = new RibbonPanelSource { Title = PanelTitle, Id = "GALTERIO_VIEW2PLAN_PANEL" };
+            var source = new RibbonPanelSource { Title = PanelTitle, Id = Core.RibbonPlacement.PanelId };
 
-            source.Items.Add(CreateButton("View2Plan",        "GALTERIO_V2P_BTN_SPPMAPPER", FallbackTabTitle, ToolKey.View2Plan,      large: true,  onClick: () => SendCommand("SPPMAPPER")));
+            source.Items.Add(CreateButton("View2Plan",        "GALTERIO_V2P_BTN_SPPMAPPER", RibbonIcons.KeyView2Plan, ToolKey.View2Plan,      large: true,  onClick: () => SendCommand("SPPMAPPER")));
             // Three small buttons stacked in rows.
-            var sectionToPlan = CreateButton("Section → Plan", "GALTERIO_V2P_BTN_S2PL", "SectionToPlan", ToolKey.SectionToPlan, large: false, onClick: () => SendCommand("GR_S2PL"));
-            var profileToPlan = CreateButton("Profile → Plan",       "GALTERIO_V2P_BTN_P2PL", "ProfileToPlan", ToolKey.ProfileToPlan, large: false, onClick: () => SendCommand("GR_P2PL"));
-            var helpAbout     = CreateButton("Help & About",         "GALTERIO_V2P_BTN_HELP", "Help",          ToolKey.HelpAbout,     large: false, onClick: OpenHelpFile);
+            var sectionToPlan = CreateButton("Section → Plan", "GALTERIO_V2P_BTN_S2PL", RibbonIcons.KeySectionToPlan, ToolKey.SectionToPlan, large: false, onClick: () => SendCommand("GR_S2PL"));
+            var profileToPlan = CreateButton("Profile → Plan",       "GALTERIO_V2P_BTN_P2PL", RibbonIcons.KeyProfileToPlan, ToolKey.ProfileToPlan, large: false, onClick: () => SendCommand("GR_P2PL"));
+            var helpAbout     = CreateButton("Help & About",         "GALTERIO_V2P_BTN_HELP", RibbonIcons.KeyHelp,          ToolKey.HelpAbout,     large: false, onClick: OpenHelpFile);
 
             foreach (var item in CreateSmallButtonStack(sectionToPlan, profileToPlan, helpAbout))
                 source.Items.Add(item);
@@ -571,7 +569,7 @@ namespace Sect_Prof_On_Plan.UI
             var tip = new RibbonToolTip
             {
                 Title = title,
-                Content = command == null ? (object)content : content + "\n\nCommand: " + command
+                Content = command == null ? content : content + "\n\nCommand: " + command
             };
             // Help & About has no command, so its tooltip carries no command name.
             if (command != null) tip.Command = command;
