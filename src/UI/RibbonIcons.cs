@@ -127,14 +127,14 @@ namespace Sect_Prof_On_Plan.UI
             Brush groundBrush = Solid(0xC8, 0xCD, 0xD6);
             Brush groundRed = Solid(0xE5, 0x48, 0x4D);
             Brush designYellow = Solid(0xF5, 0xC4, 0x00);
-            Brush pinkAccent = Solid(0x22, 0xC3, 0xE6);
+            Brush pointCyan = Solid(0x22, 0xC3, 0xE6);
 
             Stroke(g, groundBrush, 1.5, "M3.5,11 L10,8.5 L22,8.5 L28.5,11");
             Stroke(g, groundRed, 1.75, "M10.5,8.5 L13,14 L19,14 L21.5,8.5");
             Stroke(g, designYellow, 2.25, "M4,26.5 C11,23 21,23 28,26.5");
 
-            Stroke(g, pinkAccent, 1.75, "M16,16 V21");
-            Fill(g, pinkAccent, "M12.5,20 L19.5,20 L16,24 Z");
+            Stroke(g, pointCyan, 1.75, "M16,16 V21");
+            Fill(g, pointCyan, "M12.5,20 L19.5,20 L16,24 Z");
         }
 
         /// <summary>Longitudinal section: stationing ticks, yellow hump profile, cyan point on it.</summary>
@@ -143,13 +143,13 @@ namespace Sect_Prof_On_Plan.UI
             Brush groundBrush = Solid(0xC8, 0xCD, 0xD6);
             Brush groundRed = Solid(0xE5, 0x48, 0x4D);
             Brush designYellow = Solid(0xF5, 0xC4, 0x00);
-            Brush pinkAccent = Solid(0x22, 0xC3, 0xE6);
+            Brush pointCyan = Solid(0x22, 0xC3, 0xE6);
 
             Stroke(g, groundBrush, 1, "M8,4 V13 M16,4 V13 M24,4 V13 M4.5,13 H27.5");
             Stroke(g, groundRed, 1.75, "M4.5,10 L9,6 L14,9 L19,5.5 L23,8 L27.5,6");
             Stroke(g, designYellow, 2.25, "M4,27 C10,20 15,29 21,24 S26,21 28,22");
-            Stroke(g, pinkAccent, 1.75, "M16,15 V19.5");
-            Fill(g, pinkAccent, "M12.5,18.5 L19.5,18.5 L16,22.5 Z");
+            Stroke(g, pointCyan, 1.75, "M16,15 V19.5");
+            Fill(g, pointCyan, "M12.5,18.5 L19.5,18.5 L16,22.5 Z");
         }
 
         /// <summary>Help: white question mark and dot.</summary>
