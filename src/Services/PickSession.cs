@@ -84,20 +84,20 @@ namespace Sect_Prof_On_Plan.Services
 
                     // These are assigned on both paths below, the mapper's out parameters or the
                     // catch block, so the compiler sees them definitely assigned.
-                    Point3d view;
+                    Point3d plan;
                     string reason;
                     string note;
                     bool mapped;
                     try
                     {
-                        mapped = map(pick, out view, out reason, out note);
+                        mapped = map(pick, out plan, out reason, out note);
                     }
                     catch (Exception ex)
                     {
                         // A failing probe rejects the click; its message is shown as the reason and the
                         // exception itself is logged for support.
                         mapped = false;
-                        view = Point3d.Origin;
+                        plan = Point3d.Origin;
                         reason = ex.Message;
                         note = null;
                         Log.Write("Pick mapping threw - click rejected", ex);
@@ -117,7 +117,7 @@ namespace Sect_Prof_On_Plan.Services
                         editor.WriteMessage("\n[Note] Point " + note);
                     }
 
-                    var record = new PickRecord(pick, view);
+                    var record = new PickRecord(pick, plan);
                     // Captured before the Add, so the join line runs from the pick made just
                     // before this one and is absent for the first pick.
                     PickRecord previous = picks.Count > 0 ? picks[picks.Count - 1] : null;
@@ -207,7 +207,7 @@ namespace Sect_Prof_On_Plan.Services
             // One size for markers, dash lengths and the point cross, so every graphic of a pick
             // scales with the current view.
             double marker = TransientSet.CurrentMarkerSize();
-            bool dashed = cfg.TempLineStyle == "Dashed";
+            bool dashed = cfg.TempLineStyle == PickMath.LineStyleDashed;
 
             record.ViewGraphics.AddMarker(record.View, cfg.TempPointStyle, marker, cfg.TempPointColor);
             if (previous != null && cfg.HasLine)
