@@ -54,12 +54,12 @@ namespace Sect_Prof_On_Plan.Services
         // IsUsableAci keeps unusable colour indexes off transient entities; those fall back to 7.
         public void Add(Entity entity, short aci)
         {
-            bool images;
+            bool added;
             try
             {
                 // Set before AddTransient so the first display already uses the chosen colour.
-                entity.ColorIndex = Sect_Prof_On_Plan.Core.PickMath.IsUsableAci(aci) ? (int)aci : 7;
-                images = TransientManager.CurrentTransientManager.AddTransient(
+                entity.ColorIndex = PickMath.IsUsableAci(aci) ? aci : 7;
+                added = TransientManager.CurrentTransientManager.AddTransient(
                     entity, Mode, SubDrawingMode, new IntegerCollection());
             }
             catch (Exception)
@@ -71,7 +71,7 @@ namespace Sect_Prof_On_Plan.Services
                 throw;
             }
 
-            if (!images)
+            if (!added)
             {
                 if (!_addRefusalLogged)
                 {
@@ -98,11 +98,11 @@ namespace Sect_Prof_On_Plan.Services
         public void AddMarker(Point3d p, string style, double size, short aci)
         {
             // Node draws a plain point that ignores size; Circle uses size as its radius.
-            if (style == "Node")
+            if (style == PickMath.PointStyleNode)
             {
                 Add(new DBPoint(p), aci);
             }
-            else if (style == "Circle")
+            else if (style == PickMath.PointStyleCircle)
             {
                 Add(new Circle(p, Vector3d.ZAxis, size), aci);
             }
@@ -127,8 +127,8 @@ namespace Sect_Prof_On_Plan.Services
             }
 
             // Dashed: one short line per dash, sized from the marker.
-            foreach (Segment3 dash in Sect_Prof_On_Plan.Core.PickMath.DashSegments(
-                new Sect_Prof_On_Plan.Core.P3(a.X, a.Y, a.Z), new Sect_Prof_On_Plan.Core.P3(b.X, b.Y, b.Z), marker))
+            foreach (Segment3 dash in PickMath.DashSegments(
+                new P3(a.X, a.Y, a.Z), new P3(b.X, b.Y, b.Z), marker))
             {
                 Add(new Line(new Point3d(dash.Start.X, dash.Start.Y, dash.Start.Z),
                              new Point3d(dash.End.X, dash.End.Y, dash.End.Z)), aci);
@@ -144,7 +144,7 @@ namespace Sect_Prof_On_Plan.Services
             try { viewSize = Application.GetSystemVariable("VIEWSIZE"); }
             catch (Exception ex) { Log.Write("Reading VIEWSIZE failed - fallback marker size used", ex); }
             // PickMath turns the raw value, which may be null after a failed read, into the size.
-            return Sect_Prof_On_Plan.Core.PickMath.MarkerSize(viewSize);
+            return PickMath.MarkerSize(viewSize);
         }
 
         public void Clear()
