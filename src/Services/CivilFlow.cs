@@ -181,7 +181,7 @@ internal static class CivilFlow
                 return null;
             }
 
-            var pts = new List<(Point2 Pos, int Side)>(verts.Count);
+            var pts = new List<(Point2 Point, int Side)>(verts.Count);
             for (int i = 0; i < verts.Count; i++)
             {
                 Point3d loc = verts[i].Location;
@@ -206,9 +206,9 @@ internal static class CivilFlow
                 pts.Add((new Point2(loc.X, loc.Y), side));
             }
 
-            // 1e-3 is the geometric tolerance, in model units, the mapper uses when checking the
-            // sample line.
-            var mapper = new SampleLineMapper(pts, new Point2(crossX, crossY), 1e-3);
+            // The mapper checks the sample line against its default crossing tolerance, in model
+            // units.
+            var mapper = new SampleLineMapper(pts, new Point2(crossX, crossY), SampleLineMapper.DefaultCrossingTolerance);
             if (!mapper.IsValid)
             {
                 ed.WriteMessage("\n[Warning] The sample line is degenerate (" + FirstIssue(mapper) + ") - offsets are placed at a right angle to the alignment (1.0.0 method) for this run.");
@@ -220,7 +220,7 @@ internal static class CivilFlow
                 // A crossing that is not on the sample line makes sample-line mapping meaningless,
                 // so this issue alone forces the right-angle fallback; other issues are only
                 // reported.
-                if (issue.Code == "CrossingNotOnSampleLine")
+                if (issue.Code == GeometryIssue.CodeCrossingOffLine)
                 {
                     ed.WriteMessage("\n[Warning] Sample line at station " + Station(station) + ": " + issue.Message.TrimEnd('.') + " - offsets are placed at a right angle to the alignment (1.0.0 method) for this run.");
                     return null;
