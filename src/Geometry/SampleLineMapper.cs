@@ -44,12 +44,12 @@ namespace Sect_Prof_On_Plan.Geometry
         private const double EndSlackRelative = 1e-9;
 
         // Sample-line vertex side values.
-        private const int SideLeft = 0;
+        private const int SideLeft = SampleSide.Left;
         /// <summary>
         /// Values outside 0 to 2 count as no side at all.
         /// </summary>
-        private const int SideRight = 1;
-        private const int SideCenter = 2;
+        private const int SideRight = SampleSide.Right;
+        private const int SideCenter = SampleSide.Center;
 
         private readonly double[] _cum;        // cumulative along-sample-line distance at each vertex
         private readonly Point2[] _dir;        // unit direction of each segment
