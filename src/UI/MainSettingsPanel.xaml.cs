@@ -12,10 +12,10 @@ namespace Sect_Prof_On_Plan.UI
         /// Index colours held until the next save. These defaults apply only until ApplySettings
         /// runs.
         /// </summary>
-        private short _ptColor = 2;
-        private short _lnColor = 4;
-        private short _tmpPtColor = 1;
-        private short _tmpLnColor = 1;
+        private short _ptColor = UserSettings.DefaultPointColor;
+        private short _lnColor = UserSettings.DefaultLineColor;
+        private short _tmpPtColor = UserSettings.DefaultTempPointColor;
+        private short _tmpLnColor = UserSettings.DefaultTempLineColor;
         /// <summary>
         /// Null until Attach. Without a host, colour picking, colour previews, host-side name
         /// checks, saving and starting commands all do nothing.
@@ -46,8 +46,8 @@ namespace Sect_Prof_On_Plan.UI
             TxtPointLayer.Text = settings.PointLayer;
             TxtLineLayer.Text = settings.LineLayer;
 
-            SelectComboItem(CmbTempPointStyle, settings.TempPointStyle, "Cross");
-            SelectComboItem(CmbTempLineStyle, settings.TempLineStyle, "Dashed");
+            SelectComboItem(CmbTempPointStyle, settings.TempPointStyle, PickMath.PointStyleCross);
+            SelectComboItem(CmbTempLineStyle, settings.TempLineStyle, PickMath.LineStyleDashed);
 
             _ptColor = settings.PointColor;
             _lnColor = settings.LineColor;
@@ -61,9 +61,9 @@ namespace Sect_Prof_On_Plan.UI
             // These mode strings must match the ones TryCollectSettings writes.
             switch (settings.Mode)
             {
-                case "PointLine": RbPointLine.IsChecked = true; break;
-                case "Cogo": RbCogo.IsChecked = true; break;
-                case "Point": RbPoint.IsChecked = true; break;
+                case PickMath.ModePointLine: RbPointLine.IsChecked = true; break;
+                case PickMath.ModeCogo: RbCogo.IsChecked = true; break;
+                case PickMath.ModePoint: RbPoint.IsChecked = true; break;
                 default: RbCogoLine.IsChecked = true; break;
             }
 
@@ -130,15 +130,15 @@ namespace Sect_Prof_On_Plan.UI
             TxtLineLayer.Text = ln;
 
             // With no button checked the mode is CogoLine, the same default ApplySettings uses.
-            string mode = RbPointLine.IsChecked == true ? "PointLine"
-                : RbCogo.IsChecked == true ? "Cogo"
-                : RbPoint.IsChecked == true ? "Point"
-                : "CogoLine";
+            string mode = RbPointLine.IsChecked == true ? PickMath.ModePointLine
+                : RbCogo.IsChecked == true ? PickMath.ModeCogo
+                : RbPoint.IsChecked == true ? PickMath.ModePoint
+                : PickMath.ModeCogoLine;
 
             return new UserSettings(
                 pt, ln, _ptColor, _lnColor, _tmpPtColor, _tmpLnColor,
-                SelectedText(CmbTempPointStyle, "Cross"),
-                SelectedText(CmbTempLineStyle, "Dashed"),
+                SelectedText(CmbTempPointStyle, PickMath.PointStyleCross),
+                SelectedText(CmbTempLineStyle, PickMath.LineStyleDashed),
                 mode,
                 ChkKeepTemp.IsChecked == true);
         }
@@ -183,9 +183,9 @@ namespace Sect_Prof_On_Plan.UI
 
                 // Compares references. A sender matching none of the first three buttons is
                 // treated as the temporary line cube.
-                bool isPoint = (object)btn == (object)BtnPointColor;
-                bool isLine = (object)btn == (object)BtnLineColor;
-                bool isTPoint = (object)btn == (object)BtnTempPointColor;
+                bool isPoint = btn == BtnPointColor;
+                bool isLine = btn == BtnLineColor;
+                bool isTPoint = btn == BtnTempPointColor;
                 short current = isPoint ? _ptColor : isLine ? _lnColor : isTPoint ? _tmpPtColor : _tmpLnColor;
 
                 short picked;
