@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Sect_Prof_On_Plan.Core;
 
 namespace Sect_Prof_On_Plan.UI

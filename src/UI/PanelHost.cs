@@ -51,15 +51,15 @@ namespace Sect_Prof_On_Plan.UI
                 {
                     return false;
                 }
-                Color picked_color = dlg.Color;
-                if (picked_color == null
-                    || picked_color.ColorMethod != ColorMethod.ByAci
-                    || !PickMath.IsUsableAci(picked_color.ColorIndex))
+                Color pickedColor = dlg.Color;
+                if (pickedColor == null
+                    || pickedColor.ColorMethod != ColorMethod.ByAci
+                    || !PickMath.IsUsableAci(pickedColor.ColorIndex))
                 {
                     message = "Only index colours 1-255 can be used; the colour was not changed.";
                     return false;
                 }
-                picked = picked_color.ColorIndex;
+                picked = pickedColor.ColorIndex;
                 return true;
             }
             catch (System.Exception ex)
