@@ -557,7 +557,7 @@ namespace Sect_Prof_On_Plan.UI
             {
                 // When the rich tooltip could not be built, the plain content string is used as
                 // the tooltip instead.
-                button.ToolTip = tip != null ? (object)tip : content;
+                button.ToolTip = tip != null ? tip : content;
             }
             catch (Exception ex) { LogFailure("Ribbon: tooltip assignment of '" + title + "' failed", ex); }
         }
