@@ -18,7 +18,8 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
         public static event EventHandler Idle;
 
-        public static event EventHandler<SystemVariableChangedEventArgs> SystemVariableChanged;
+        /// <summary>Never raised here: nothing changes a system variable.</summary>
+        public static event EventHandler<SystemVariableChangedEventArgs> SystemVariableChanged { add { } remove { } }
 
         public static object GetSystemVariable(string name)
         {
@@ -27,13 +28,6 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
                 throw new ArgumentException("No system variable named '" + name + "'.");
             }
             return value;
-        }
-
-        public static void SetSystemVariable(string name, object value)
-        {
-            GetSystemVariable(name);
-            Variables[name] = value;
-            SystemVariableChanged?.Invoke(null, new SystemVariableChangedEventArgs(name));
         }
 
         /// <summary>Host side: the host has nothing to do.</summary>
@@ -141,11 +135,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public sealed class SystemVariableChangedEventArgs : EventArgs
     {
-        public SystemVariableChangedEventArgs(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; }
     }
 }

@@ -14,23 +14,12 @@ namespace Autodesk.Windows
         /// <summary>The host's ribbon; null where the host has none.</summary>
         public static RibbonControl Ribbon { get; set; }
 
-        public static event EventHandler<RibbonItemEventArgs> ItemInitialized;
-
-        /// <summary>Host side: a ribbon item has been initialized.</summary>
-        public static void RaiseItemInitialized(RibbonItem item)
-        {
-            ItemInitialized?.Invoke(null, new RibbonItemEventArgs(item));
-        }
+        /// <summary>Never raised here: this stand-in has no ribbon to initialize.</summary>
+        public static event EventHandler<RibbonItemEventArgs> ItemInitialized { add { } remove { } }
     }
 
     public sealed class RibbonItemEventArgs : EventArgs
     {
-        public RibbonItemEventArgs(RibbonItem item)
-        {
-            Item = item;
-        }
-
-        public RibbonItem Item { get; }
     }
 
     public sealed class RibbonControl
